@@ -36,7 +36,7 @@ internal sealed record UpCloudCall(
     public static UpCloudCall Get(
         string operation,
         string path,
-        IReadOnlyList<KeyValuePair<string, string>> query)
+        params IReadOnlyList<KeyValuePair<string, string>> query)
     {
         // No body, so BuildMessage attaches no content and a read carries no Content-Type header.
         return new UpCloudCall(HttpMethod.Get, operation, path, query, Body: null);
@@ -74,7 +74,7 @@ internal sealed record UpCloudCall(
     public static UpCloudCall Delete(
         string operation,
         string path,
-        IReadOnlyList<KeyValuePair<string, string>> query)
+        params IReadOnlyList<KeyValuePair<string, string>> query)
     {
         // The query passes through unchanged, but the body is always null, so a removal never
         // carries content.

@@ -4,7 +4,7 @@ using System.Linq;
 using Renrelia.Hostpanel.Plugins.UpCloud.Domain;
 using Renrelia.Hostpanel.Plugins.UpCloud.Domain.Enums;
 using Renrelia.Hostpanel.Plugins.UpCloud.Domain.Exceptions;
-using Renrelia.Hostpanel.Plugins.UpCloud.Domain.Services;
+using Renrelia.Hostpanel.Plugins.UpCloud.Infrastructure.Configuration;
 using Renrelia.Hostpanel.Plugins.UpCloud.Infrastructure.Dtos;
 
 namespace Renrelia.Hostpanel.Plugins.UpCloud.Infrastructure;
@@ -93,13 +93,13 @@ internal static class UpCloudWireMapper
         {
             // On a repeated id the first online, titled template wins. The cloud-init flag comes
             // from TemplateType, not Type.
-            if (entry.Type == UpCloudTemplateTypes.Template
-                && entry.State == UpCloudStorageStates.Online
+            if (entry.Type == UpCloudQuery.TemplateType
+                && entry.State == UpCloudQuery.Online
                 && !string.IsNullOrWhiteSpace(entry.Title)
                 && UpCloudReferences.TryParse(entry.Uuid?.ToLowerInvariant(), out var id)
                 && templates.TrueForAll(known => known.Id != id))
             {
-                templates.Add(new UpCloudTemplate(id, entry.Title!, entry.TemplateType == UpCloudTemplateTypes.CloudInit));
+                templates.Add(new UpCloudTemplate(id, entry.Title!, entry.TemplateType == UpCloudQuery.CloudInit));
             }
         }
 
@@ -132,14 +132,14 @@ internal static class UpCloudWireMapper
             new UpCloudCreateStorageDevicesWire(new[]
             {
                 new UpCloudCreateStorageDeviceWire(
-                    UpCloudStorageActions.Clone,
+                    UpCloudQuery.Clone,
                     server.Template.Reference,
                     server.Name,
                     server.Plan.StorageGibibytes,
                     server.Plan.StorageTier ?? string.Empty),
             }),
-            new UpCloudLoginUserWire(UpCloudUsers.Root, sshKeys is null && !cloudInit ? "yes" : "no", sshKeys),
-            UpCloudPasswordDelivery.None,
+            new UpCloudLoginUserWire(UpCloudQuery.RootUser, sshKeys is null && !cloudInit ? "yes" : "no", sshKeys),
+            UpCloudQuery.NoDelivery,
             cloudInit ? "yes" : "no"));
     }
 
@@ -148,8 +148,8 @@ internal static class UpCloudWireMapper
             UpCloudReferences.Format(rebuild.TemplateId),
             UpCloudReferences.Format(rebuild.DiskId),
             "yes",
-            UpCloudPasswordDelivery.None,
-            new UpCloudLoginUserWire(UpCloudUsers.Root, "no", new UpCloudSshKeysWire(new[] { rebuild.SshPublicKey }))));
+            UpCloudQuery.NoDelivery,
+            new UpCloudLoginUserWire(UpCloudQuery.RootUser, "no", new UpCloudSshKeysWire(new[] { rebuild.SshPublicKey }))));
 
     /// <summary>
     /// Digits only, at most int.MaxValue: "4096" gives 4096, while "-1" and "3000000000" give null.
@@ -166,7 +166,7 @@ internal static class UpCloudWireMapper
     private static long? DiskSize(UpCloudStorageDevicesWire? devices)
     {
         var disks = (devices?.StorageDevice ?? System.Array.Empty<UpCloudStorageDeviceWire>())
-            .Where(device => device.Type == UpCloudStorageDeviceTypes.Disk && device.StorageSize is >= 0)
+            .Where(device => device.Type == UpCloudQuery.Disk && device.StorageSize is >= 0)
             .Select(device => device.StorageSize!.Value)
             .ToList();
         return disks.Count == 0 ? null : disks.Sum();
@@ -181,7 +181,7 @@ internal static class UpCloudWireMapper
         var ids = new List<System.Guid>();
         foreach (var device in devices?.StorageDevice ?? System.Array.Empty<UpCloudStorageDeviceWire>())
         {
-            if (device.Type != UpCloudStorageDeviceTypes.Disk)
+            if (device.Type != UpCloudQuery.Disk)
             {
                 continue;
             }
@@ -201,7 +201,7 @@ internal static class UpCloudWireMapper
     /// Returns the first public address of the family that is not blank, or null.
     /// </summary>
     private static string? PublicAddress(IReadOnlyList<UpCloudIpAddressWire> addresses, string family)
-        => addresses.FirstOrDefault(address => address.Access == UpCloudIpAccessKinds.Public
+        => addresses.FirstOrDefault(address => address.Access == UpCloudQuery.PublicAccess
             && address.Family == family
             && !string.IsNullOrWhiteSpace(address.Address))?.Address;
 
