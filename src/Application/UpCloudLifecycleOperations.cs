@@ -149,8 +149,8 @@ internal sealed class UpCloudLifecycleOperations
 	/// <summary>
 	///     Replaces the server's single disk with a fresh one from the template,
 	///     stopping a running server first. The old disk's id is kept in the marks
-	///     so a repeated request learns the first one went ahead instead of
-	///     repeating it.
+	///     until the rebuild is answered, so a request repeated after an unanswered
+	///     attempt learns the first one went ahead instead of repeating it.
 	/// </summary>
 	public async Task<ValueResult<VirtualServerRootPassword, PanelRefusalReason>> RebuildAsync(
 		IUpCloudApi api, VirtualServerRebuildContext context, CancellationToken cancellationToken)
@@ -231,6 +231,9 @@ internal sealed class UpCloudLifecycleOperations
 			return UpCloudServerAccess.ValueFor<VirtualServerRootPassword>(rebuildFailure);
 		}
 
+		// An accepted rebuild is answered as done, so the panel does not repeat it: the mark is
+		// cleared, and a later request is a new rebuild rather than a repeat of this one.
+		await _marks.SetAsync(server.Id, UpCloudMark.Rebuilding, false, cancellationToken);
 		_logger.LogInformation("UpCloud server of service {ServiceId} is being rebuilt.", context.Service.ServiceId);
 		return ValueResult<VirtualServerRootPassword, PanelRefusalReason>.Done(
 			new VirtualServerRootPassword(null) { SshKeyOnly = true });

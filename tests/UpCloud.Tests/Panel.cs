@@ -34,10 +34,12 @@ internal sealed class Panel
         IConfiguration configuration = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["zone"] = "fi-hel1" }).Build();
         Provider = new UpCloudProvisioningProvider(
-            configuration, NullLogger<UpCloudProvisioningProvider>.Instance, standIn.UpCloud.Transport, new InMemoryPluginStore());
+            configuration, NullLogger<UpCloudProvisioningProvider>.Instance, standIn.UpCloud.Transport, Store);
     }
 
     public PanelServerConnection Server { get; }
+
+    public InMemoryPluginStore Store { get; } = new();
 
     public UpCloudProvisioningProvider Provider { get; }
 

@@ -35,10 +35,11 @@ public sealed class RefusalTests(StandIn standIn) : IClassFixture<StandIn>
     }
 
     [Fact]
-    public async Task Rebuild_asked_twice_learns_the_first_replaced_the_disk()
+    public async Task Rebuild_repeated_after_an_unanswered_attempt_learns_it_replaced_the_disk()
     {
         var service = await _panel.NewServerAsync(Panel.Key);
-        await _panel.RebuildAsync(service);
+        // The mark an attempt leaves when it stops after the rebuild call, before its answer.
+        await _panel.Store.SetAsync($"server:{service.ProvisioningRef}:rebuilding", Guid.NewGuid().ToString(), default);
 
         var again = await _panel.RebuildAsync(service);
         var third = await _panel.RebuildAsync(service);
