@@ -227,7 +227,7 @@ internal sealed class UpCloudSender(
 
     /// <summary>Turns a transport or read failure into a typed exception.</summary>
     private static UpCloudApiException Translate(
-        UpCloudCall call, System.Net.HttpStatusCode? status, PluginHttpException exception)
+        UpCloudCall call, HttpStatusCode? status, PluginHttpException exception)
     {
         // TimedOut and Unreachable never carry a status. A fault value not listed here throws
         // InvalidOperationException rather than an UpCloud failure.
@@ -251,7 +251,7 @@ internal sealed class UpCloudSender(
 
     /// <summary>Builds the exception for a refused answer, with its status when there is one.</summary>
     private static UpCloudApiException Refuse(
-        UpCloudCall call, System.Net.HttpStatusCode? status, string problem)
+        UpCloudCall call, HttpStatusCode? status, string problem)
     {
         // A failure before any answer arrived has no status to show.
         if (status is not { } named)

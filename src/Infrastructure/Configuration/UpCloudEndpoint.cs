@@ -84,8 +84,7 @@ public sealed class UpCloudEndpoint
                                  + Uri.EscapeDataString(pair.Value)));
         // The leading slash is added here, so callers pass paths without one, as the UpCloudPaths
         // constants are written.
-        var builder = new UriBuilder(BaseAddress) { Path = "/" + path, Query = arguments };
-        return builder.Uri;
+        return new UriBuilder(BaseAddress) { Path = "/" + path, Query = arguments }.Uri;
     }
 
     /// <summary>Authorization credentials for one request; the token or header value is only set here.</summary>

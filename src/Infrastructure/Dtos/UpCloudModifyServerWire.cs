@@ -66,7 +66,7 @@ internal sealed record UpCloudLoginUserWire(
 /// <summary>
 /// Labels are sent as {"label":[{"key":...,"value":...}]}.
 /// </summary>
-internal sealed record UpCloudLabelsWire([property: System.Text.Json.Serialization.JsonPropertyName("label")]
+internal sealed record UpCloudLabelsWire([property: JsonPropertyName("label")]
     IReadOnlyList<UpCloudLabelWire> Label);
 
 internal sealed record UpCloudLabelWire(
