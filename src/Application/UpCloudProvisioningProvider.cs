@@ -9,6 +9,7 @@ using Hostpanel.Sdk.Plugins.Results;
 using Hostpanel.Sdk.Plugins.Store;
 using Hostpanel.Sdk.Plugins.VirtualServers;
 using Renrelia.Hostpanel.Plugins.UpCloud.Application.Interfaces;
+using Renrelia.Hostpanel.Plugins.UpCloud.Domain;
 using Renrelia.Hostpanel.Plugins.UpCloud.Infrastructure;
 using Renrelia.Hostpanel.Plugins.UpCloud.Infrastructure.Configuration;
 using Renrelia.Hostpanel.Plugins.UpCloud.Infrastructure.Storage;
@@ -76,7 +77,7 @@ public sealed class UpCloudProvisioningProvider : ProvisioningProviderBase, IVir
         // The zone setting is read from configuration at each create call, so a configuration
         // change applies to the next server created.
         return OnAccountAsync(context.Server, Denied<VirtualServerInstance>(), api =>
-            _lifecycle.CreateAsync(api, context, GetConfig("zone"), ct));
+            _lifecycle.CreateAsync(api, context, GetConfig(UpCloudConfigKeys.Zone), ct));
     }
 
     public Task<PanelActionResult> StartServerAsync(PanelAccountContext context, CancellationToken ct)

@@ -28,7 +28,7 @@ public static class UpCloudZones
 
         // A missing options dictionary, a missing zone key and a blank value all fall through
         // alike.
-        if (options is not null && options.TryGetValue("zone", out var chosen) && !string.IsNullOrWhiteSpace(chosen))
+        if (options is not null && options.TryGetValue(UpCloudConfigKeys.ZoneOption, out var chosen) && !string.IsNullOrWhiteSpace(chosen))
         {
             return chosen.Trim();
         }

@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Net.Http.Headers;
 using System.Text;
 using global::Hostpanel.Sdk.Plugins.Provisioning;
+using Renrelia.Hostpanel.Plugins.UpCloud.Domain;
 
 /// <summary>
 ///     The upCloud API endpoint, built from the admin-configured server connection.
@@ -22,7 +23,7 @@ public sealed class UpCloudEndpoint
     /// Built once from constants, so no server connection can redirect requests or credentials to
     /// another host.
     /// </summary>
-    private static readonly Uri ApiAddress = new UriBuilder(Uri.UriSchemeHttps, "api.upcloud.com", 443).Uri;
+    private static readonly Uri ApiAddress = new UriBuilder(Uri.UriSchemeHttps, UpCloudConnectionDefaults.Host, UpCloudConnectionDefaults.Port).Uri;
 
     private readonly string _scheme;
     private readonly string _parameter;
@@ -102,8 +103,8 @@ public sealed class UpCloudEndpoint
     private static bool IsApiServer(PanelServerConnection server)
     {
         // The host matches in any letter case, and a connection with no port counts as 443.
-        return string.Equals(server.Hostname, "api.upcloud.com", StringComparison.OrdinalIgnoreCase)
-               && (!server.Port.HasValue || server.Port == 443);
+        return string.Equals(server.Hostname, UpCloudConnectionDefaults.Host, StringComparison.OrdinalIgnoreCase)
+               && (!server.Port.HasValue || server.Port == UpCloudConnectionDefaults.Port);
     }
 
     /// <summary>

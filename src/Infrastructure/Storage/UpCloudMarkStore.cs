@@ -32,7 +32,7 @@ internal sealed class UpCloudMarkStore : IUpCloudMarks
         var key = UpCloudMarkKeys.For(id, mark);
         if (present)
         {
-            await _store.SetAsync(key, "1", ct);
+            await _store.SetAsync(key, UpCloudMarkKeys.SetValue, ct);
         }
         else
         {
