@@ -40,8 +40,8 @@ internal static class UpCloudWireMapper
             ParseCount(wire.CoreNumber) is { } cores ? (int?)cores : null,
             ParseCount(wire.MemoryAmount),
             DiskSize(wire.StorageDevices),
-            PublicAddress(addresses, "IPv4"),
-            PublicAddress(addresses, "IPv6"),
+            PublicAddress(addresses, UpCloudQuery.Ipv4),
+            PublicAddress(addresses, UpCloudQuery.Ipv6),
             ToLabels(wire.Labels))
         {
             RemoteAccess = ToRemoteAccess(wire),
@@ -59,8 +59,8 @@ internal static class UpCloudWireMapper
         // Enabled needs exactly "yes", case-sensitive. A missing access type counts as VNC. An
         // empty password becomes null.
         return new UpCloudRemoteAccess(
-            Enabled: string.Equals(wire.RemoteAccessEnabled, "yes", System.StringComparison.Ordinal),
-            Vnc: wire.RemoteAccessType is null || string.Equals(wire.RemoteAccessType, "vnc", System.StringComparison.OrdinalIgnoreCase),
+            Enabled: string.Equals(wire.RemoteAccessEnabled, UpCloudQuery.YesWord, System.StringComparison.Ordinal),
+            Vnc: wire.RemoteAccessType is null || string.Equals(wire.RemoteAccessType, UpCloudQuery.Vnc, System.StringComparison.OrdinalIgnoreCase),
             Host: wire.RemoteAccessHost ?? string.Empty,
             Port: port,
             Password: wire.RemoteAccessPassword is { Length: > 0 } ? wire.RemoteAccessPassword : null);
@@ -138,18 +138,18 @@ internal static class UpCloudWireMapper
                     server.Plan.StorageGibibytes,
                     server.Plan.StorageTier ?? string.Empty),
             }),
-            new UpCloudLoginUserWire(UpCloudQuery.RootUser, sshKeys is null && !cloudInit ? "yes" : "no", sshKeys),
+            new UpCloudLoginUserWire(UpCloudQuery.RootUser, sshKeys is null && !cloudInit ? UpCloudQuery.YesWord : UpCloudQuery.NoWord, sshKeys),
             UpCloudQuery.NoDelivery,
-            cloudInit ? "yes" : "no"));
+            cloudInit ? UpCloudQuery.YesWord : UpCloudQuery.NoWord));
     }
 
     public static UpCloudRebuildServerEnvelopeWire ToRebuild(UpCloudRebuild rebuild)
         => new(new UpCloudRebuildServerWire(
             UpCloudReferences.Format(rebuild.TemplateId),
             UpCloudReferences.Format(rebuild.DiskId),
-            "yes",
+            UpCloudQuery.YesWord,
             UpCloudQuery.NoDelivery,
-            new UpCloudLoginUserWire(UpCloudQuery.RootUser, "no", new UpCloudSshKeysWire(new[] { rebuild.SshPublicKey }))));
+            new UpCloudLoginUserWire(UpCloudQuery.RootUser, UpCloudQuery.NoWord, new UpCloudSshKeysWire(new[] { rebuild.SshPublicKey }))));
 
     /// <summary>
     /// Digits only, at most int.MaxValue: "4096" gives 4096, while "-1" and "3000000000" give null.
