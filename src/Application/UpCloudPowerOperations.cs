@@ -1,6 +1,7 @@
 using Renrelia.Hostpanel.Plugins.UpCloud.Application.Interfaces;
 using Renrelia.Hostpanel.Plugins.UpCloud.Domain;
 using Renrelia.Hostpanel.Plugins.UpCloud.Domain.Enums;
+using Hostpanel.Sdk.Plugins.Enums;
 using Hostpanel.Sdk.Plugins.Provisioning;
 using Microsoft.Extensions.Logging;
 
@@ -102,7 +103,7 @@ internal sealed class UpCloudPowerOperations
 
         if (server.State == UpCloudServerState.Stopped)
         {
-            return PanelActionResult.Refused(global::Hostpanel.Sdk.Plugins.Enums.PanelRefusalReason.NotSupported);
+            return PanelActionResult.Refused(PanelRefusalReason.NotSupported);
         }
 
         var restarted = await api.RestartAsync(server.Id, ct);
